@@ -98,6 +98,8 @@ namespace Client
                 // Same framing as the serial client. The default message becomes
                 // "&&\r\n0111-9999.99\r\n!!\r\n".
                 pollingStr = "&&\r\n" + pollingMessage + "\r\n!!\r\n";
+                isForwardingPort = forwardPort;
+                forwardingAtFixedInterval = forwardAtFixedInterval;
                 parser = new WITS_Parser(OnRecordParsed);
 
                 // Parse IP address
@@ -134,8 +136,9 @@ namespace Client
                 // This timeout governs only synchronous Receive calls; the BeginReceive path below
                 // is not bound by it.
                 client.ReceiveTimeout = 30000;
+                connectDone.Reset();
                 client.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), client);
-                // Waits until ConnectCallback signals a completed connection.
+                // Waits until ConnectCallback signals a completed or failed connection.
                 connectDone.WaitOne();
             }
             catch (Exception ex)
@@ -336,8 +339,8 @@ namespace Client
             return true;
         }
         /// <summary>
-        /// On success this releases the wait in Start. On failure it reports the socket error code
-        /// and tears the client down.
+        /// Releases the wait in Start. On failure it reports the socket error code, closes the
+        /// socket and clears client, so Start reports the failure and returns false.
         /// </summary>
         private void ConnectCallback(IAsyncResult ar)
         {
@@ -359,7 +362,9 @@ namespace Client
                 {
                     OnReportStatus(ex.ToString());
                 }
-                Stop();
+                ((Socket)ar.AsyncState).Close();
+                client = null;
+                connectDone.Set();
             }
         }
         /// <summary>

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Client.Tests
+{
+    public class WITSClientTCPTests
+    {
+        [Fact]
+        public void Receives_raw_text_and_merges_parsed_records_until_stopped()
+        {
+            using (var server = new TestServer())
+            {
+                server.Start((c, port) => c.Start("127.0.0.1", port));
+                string[] parts = { "&&\r\n01081", "2.5\r\n0110", "40.0\r\n!!\r\n" };
+                foreach (string part in parts)
+                {
+                    server.Send(part);
+                    Assert.Equal(part, TestServer.Next(server.Raw));
+                }
+                var first = TestServer.Next(server.Parsed);
+                Assert.Equal(new[] { "010812.5", "011040.0" }, first.NewItem.Items);
+
+                server.Send("&&\r\n010813.0\r\n0112 7\r\n!!\r\n");
+                var second = TestServer.Next(server.Parsed);
+                Assert.Equal(new[] { "010813.0", "0112 7" }, second.NewItem.Items);
+                Assert.Equal(new[] { "010813.0", "011040.0", "0112 7" }, second.CurrentRecord.Items);
+
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void Parser_drops_broken_records_and_ignores_stray_marks()
+        {
+            using (var server = new TestServer())
+            {
+                server.Start((c, port) => c.Start("127.0.0.1", port));
+                // A '&' inside a record drops it, "!!" outside one is ignored, and a record without a
+                // data line is dropped.
+                server.Send("&&\r\n0108 1\r\n&&\r\n0110 2\r\n!!\r\n!!\r\n&&\r\n!!\r\n&&\r\n0112 3\r\n!!\r\n");
+                var records = new[] { TestServer.Next(server.Parsed), TestServer.Next(server.Parsed) };
+                Assert.Equal(new[] { "0110 2", "0112 3" }, records.Select(r => r.NewItem.Items[0]).OrderBy(s => s));
+                Assert.Equal(new[] { "0110 2", "0112 3" }, records[1].CurrentRecord.Items.OrderBy(s => s));
+                WITSRecordParsedEventArgs extra;
+                Assert.False(server.Parsed.TryTake(out extra, 500));
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Sends_framed_polling_packets()
+        {
+            using (var server = new TestServer())
+            {
+                server.Start((c, port) => c.Start("127.0.0.1", port, true, 100, "0111-42"));
+                Assert.Equal("&&\r\n0111-42\r\n!!\r\n", server.Read(17));
+                Assert.Equal("&&\r\n0111-42\r\n!!\r\n", server.Read(17));
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Refused_connection_is_reported_and_Start_returns_false()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var client = new WITSClientTCP();
+            var statuses = new List<string>();
+            client.StatusReportedHandler += (s, e) => { lock (statuses) statuses.Add(e.Message); };
+            Task<bool> started = Task.Run(() => client.Start("127.0.0.1", port));
+
+            Assert.True(started.Wait(TestServer.Timeout), "Start did not return");
+            Assert.False(started.Result);
+            Thread.Sleep(200);
+            lock (statuses)
+            {
+                Assert.Contains("Failed to connect via TCP: ConnectionRefused", statuses);
+                Assert.Contains("Failed to connect via TCP.", statuses);
+            }
+        }
+    }
+}
