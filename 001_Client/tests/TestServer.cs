@@ -49,6 +49,8 @@ namespace Client.Tests
             Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
             Assert.True(accepted.Wait(Timeout), "the client did not connect");
             stream = accepted.Result.GetStream();
+            // The forwarding port and the timers are set up by then.
+            WaitForStatus("Starting to receive WITS...");
         }
 
         public void Send(string text)

@@ -86,5 +86,47 @@ namespace Client.Tests
                 Assert.Contains("Failed to connect via TCP.", statuses);
             }
         }
+    
+
+        [Fact]
+        public void Forwards_each_new_record_to_the_serial_port()
+        {
+            using (var line = new TestSerialLine())
+            using (var server = new TestServer())
+            {
+                server.Client.ForwardPort = TestSerialLine.NearEnd;
+                server.Start((c, port) => c.Start("127.0.0.1", port, forwardPort: true));
+                server.Send("&&\r\n010812.5\r\n011040.0\r\n!!\r\n");
+                TestServer.Next(server.Parsed);
+                server.Send("&&\r\n010813.0\r\n!!\r\n");
+
+                Assert.Equal("&&\r\n010812.5\r\n011040.0\r\n!!\r\n", line.ReadRecord());
+                Assert.Equal("&&\r\n010813.0\r\n!!\r\n", line.ReadRecord());
+                var sent = TestServer.Next(server.Sent);
+                Assert.Equal(TestSerialLine.NearEnd, sent.Port);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Forwards_the_merged_record_at_a_fixed_interval()
+        {
+            using (var line = new TestSerialLine())
+            using (var server = new TestServer())
+            {
+                server.Client.ForwardPort = TestSerialLine.NearEnd;
+                server.Start((c, port) => c.Start("127.0.0.1", port, forwardPort: true,
+                    forwardAtFixedInterval: true, forwardInterval: 100));
+                server.Send("&&\r\n010812.5\r\n011040.0\r\n!!\r\n");
+                TestServer.Next(server.Parsed);
+                server.Send("&&\r\n010813.0\r\n!!\r\n");
+                TestServer.Next(server.Parsed);
+
+                while (line.ReadRecord() != "&&\r\n010813.0\r\n011040.0\r\n!!\r\n") { }
+                Assert.Equal("&&\r\n010813.0\r\n011040.0\r\n!!\r\n", line.ReadRecord());
+                Assert.Equal(TestSerialLine.NearEnd, TestServer.Next(server.Sent).Port);
+                server.Stop();
+            }
+        }
     }
 }
