@@ -554,12 +554,12 @@ namespace WpfVisualLib
             // Stop.
             if (ZAxis.Start < ZAxis.Stop)
             {
-                if (zmajor.Last().Value < ZAxis.Stop || !zmajor.Last().IsLong)
+                if ((double)zmajor.Last().Value < ZAxis.Stop || !zmajor.Last().IsLong)
                     zmajor.Add(new AxisTick(ZAxis.Stop, true));
             }
             else
             {
-                if (zmajor.Last().Value > ZAxis.Stop || !zmajor.Last().IsLong)
+                if ((double)zmajor.Last().Value > ZAxis.Stop || !zmajor.Last().IsLong)
                 {
                     zmajor.Add(new AxisTick(ZAxis.Stop, true));
                 }
