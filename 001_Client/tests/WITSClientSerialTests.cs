@@ -35,8 +35,10 @@ namespace Client.Tests
             Assert.False(client.StopSerial());
             Assert.False(client.StartSerial("/nonexistent/ttyWITS"));
             Assert.False(client.IsOpen);
-            Assert.Equal("Opening Serial Port [/nonexistent/ttyWITS]...", TestServer.Next(statuses));
-            Assert.False(string.IsNullOrEmpty(TestServer.Next(statuses)));
+            // Status messages arrive asynchronously, in either order.
+            var reported = new[] { TestServer.Next(statuses), TestServer.Next(statuses) };
+            Assert.Contains("Opening Serial Port [/nonexistent/ttyWITS]...", reported);
+            Assert.DoesNotContain(reported, m => string.IsNullOrEmpty(m));
         }
     }
 }

@@ -1,8 +1,8 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -73,20 +73,16 @@ namespace Client.Tests
             listener.Stop();
 
             var client = new WITSClientTCP();
-            var statuses = new List<string>();
-            client.StatusReportedHandler += (s, e) => { lock (statuses) statuses.Add(e.Message); };
+            var statuses = new BlockingCollection<string>();
+            client.StatusReportedHandler += (s, e) => statuses.Add(e.Message);
             Task<bool> started = Task.Run(() => client.Start("127.0.0.1", port));
 
             Assert.True(started.Wait(TestServer.Timeout), "Start did not return");
             Assert.False(started.Result);
-            Thread.Sleep(200);
-            lock (statuses)
-            {
-                Assert.Contains("Failed to connect via TCP: ConnectionRefused", statuses);
-                Assert.Contains("Failed to connect via TCP.", statuses);
-            }
+            var reported = new List<string>();
+            while (!reported.Contains("Failed to connect via TCP: ConnectionRefused") || !reported.Contains("Failed to connect via TCP."))
+                reported.Add(TestServer.Next(statuses));
         }
-    
 
         [Fact]
         public void Forwards_each_new_record_to_the_serial_port()
