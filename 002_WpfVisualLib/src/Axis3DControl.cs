@@ -70,11 +70,20 @@ namespace WpfVisualLib
             get { return length / (stop - start); }
         }
 
+        /// <summary>
+        /// Where the title goes: the middle of the rect's edge along the axis.
+        /// </summary>
+        public Point3D TitlePosition
+        {
+            get { return titlePosition; }
+        }
+
         private string axisTitle = "";
         private double start = 0.0;
         private double stop = 1.0;
         private int tickCount = 6;
         private double length = 500.0;
+        private Point3D titlePosition = new Point3D(250.0, 0.0, 0.0);
 
         public Axis3DControl()
         {
@@ -93,14 +102,17 @@ namespace WpfVisualLib
             {
                 case AxisType.X:
                     length = rect.SizeX;
+                    titlePosition = new Point3D(rect.X + rect.SizeX / 2.0, rect.Y, rect.Z);
                     break;
 
                 case AxisType.Y:
                     length = rect.SizeY;
+                    titlePosition = new Point3D(rect.X, rect.Y + rect.SizeY / 2.0, rect.Z);
                     break;
 
                 case AxisType.Z:
                     length = rect.SizeZ;
+                    titlePosition = new Point3D(rect.X, rect.Y, rect.Z + rect.SizeZ / 2.0);
                     break;
             }
         }
