@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Client;
 using Xunit;
@@ -65,7 +63,11 @@ namespace Client.Tests
             int read = 0;
             stream.ReadTimeout = (int)Timeout.TotalMilliseconds;
             while (read < length)
-                read += stream.Read(bytes, read, length - read);
+            {
+                int count = stream.Read(bytes, read, length - read);
+                Assert.True(count > 0, "the client closed the connection");
+                read += count;
+            }
             return Encoding.ASCII.GetString(bytes);
         }
 
