@@ -370,7 +370,7 @@ namespace Client
             }
         }
         /// <summary>
-        /// The first parsed record becomes lastRecord itself, and later ones are merged into it
+        /// A copy of the first parsed record becomes lastRecord, and later ones are merged into it
         /// with Update. All of this happens under recordLock, which the timer also takes.
         /// </summary>
         private void OnRecordParsed(WITS_Record record)
@@ -380,7 +380,7 @@ namespace Client
             {
                 if (lastRecord == null)
                 {
-                    lastRecord = record;
+                    lastRecord = record.Clone();
                 }
                 else
                 {
@@ -395,9 +395,7 @@ namespace Client
                     WITSRecordParsedEventArgs args = new WITSRecordParsedEventArgs();
                     args.Port = portStr;
                     args.NewItem = record;
-                    // CurrentRecord is the live merged record, not the snapshot, so later merges
-                    // can change it while subscribers read it.
-                    args.CurrentRecord = lastRecord;
+                    args.CurrentRecord = cloneRecord;
 
                     this.WITSRecordParsed.BeginInvoke(this, args, null, null);
                 }

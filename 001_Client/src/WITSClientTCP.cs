@@ -513,7 +513,7 @@ namespace Client
             {
                 if (lastRecord == null)
                 {
-                    lastRecord = record;
+                    lastRecord = record.Clone();
                 }
                 else
                 {
@@ -527,7 +527,7 @@ namespace Client
                     WITSRecordParsedEventArgs args = new WITSRecordParsedEventArgs();
                     args.Port = client != null?client.RemoteEndPoint.ToString():port.ToString();
                     args.NewItem = record;
-                    args.CurrentRecord = lastRecord;
+                    args.CurrentRecord = recordClone;
 
                     this.WITSRecordParsed.BeginInvoke(this, args, null, null);
                 }

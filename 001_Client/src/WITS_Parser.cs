@@ -99,10 +99,14 @@ namespace Client
             OnReportWITSRecord(record);
         }
 
+        /// <summary>
+        /// Called directly, under the caller's parser lock, so records are handed on in the order
+        /// they were parsed.
+        /// </summary>
         void OnReportWITSRecord(WITS_Record record)
         {
           if (recordParsed != null)
-            recordParsed.BeginInvoke(record, null, null);
+            recordParsed(record);
         }
     }
 }

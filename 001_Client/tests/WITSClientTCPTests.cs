@@ -23,12 +23,19 @@ namespace Client.Tests
                     Assert.Equal(part, TestServer.Next(server.Raw));
                 }
                 var first = TestServer.Next(server.Parsed);
-                Assert.Equal(new[] { "010812.5", "011040.0" }, first.NewItem.Items);
 
-                server.Send("&&\r\n010813.0\r\n0112 7\r\n!!\r\n");
-                var second = TestServer.Next(server.Parsed);
+                // Records that arrive together merge in the order they were sent; their events
+                // may come in any order.
+                server.Send("&&\r\n010813.0\r\n0112 7\r\n!!\r\n&&\r\n010814.0\r\n!!\r\n&&\r\n0112 8\r\n011041.0\r\n!!\r\n");
+                var burst = new[] { TestServer.Next(server.Parsed), TestServer.Next(server.Parsed), TestServer.Next(server.Parsed) };
+                var last = burst.Single(e => e.NewItem.Items[0] == "0112 8");
+                Assert.Equal(new[] { "010814.0", "011041.0", "0112 8" }, last.CurrentRecord.Items);
+                var second = burst.Single(e => e.NewItem.Items[0] == "010813.0");
                 Assert.Equal(new[] { "010813.0", "0112 7" }, second.NewItem.Items);
                 Assert.Equal(new[] { "010813.0", "011040.0", "0112 7" }, second.CurrentRecord.Items);
+                // What an event reported stays as it was when its record was parsed.
+                Assert.Equal(new[] { "010812.5", "011040.0" }, first.NewItem.Items);
+                Assert.Equal(new[] { "010812.5", "011040.0" }, first.CurrentRecord.Items);
 
                 Assert.True(server.Stop());
             }
@@ -45,7 +52,7 @@ namespace Client.Tests
                 server.Send("&&\r\n0108 1\r\n&&\r\n0110 2\r\n!!\r\n!!\r\n&&\r\n!!\r\n&&\r\n0112 3\r\n!!\r\n");
                 var records = new[] { TestServer.Next(server.Parsed), TestServer.Next(server.Parsed) };
                 Assert.Equal(new[] { "0110 2", "0112 3" }, records.Select(r => r.NewItem.Items[0]).OrderBy(s => s));
-                Assert.Equal(new[] { "0110 2", "0112 3" }, records[1].CurrentRecord.Items.OrderBy(s => s));
+                Assert.Equal(new[] { "0110 2", "0112 3" }, records.Single(r => r.NewItem.Items[0] == "0112 3").CurrentRecord.Items);
                 WITSRecordParsedEventArgs extra;
                 Assert.False(server.Parsed.TryTake(out extra, 500));
                 server.Stop();
@@ -92,9 +99,7 @@ namespace Client.Tests
             {
                 server.Client.ForwardPort = TestSerialLine.NearEnd;
                 server.Start((c, port) => c.Start("127.0.0.1", port, forwardPort: true));
-                server.Send("&&\r\n010812.5\r\n011040.0\r\n!!\r\n");
-                TestServer.Next(server.Parsed);
-                server.Send("&&\r\n010813.0\r\n!!\r\n");
+                server.Send("&&\r\n010812.5\r\n011040.0\r\n!!\r\n&&\r\n010813.0\r\n!!\r\n");
 
                 Assert.Equal("&&\r\n010812.5\r\n011040.0\r\n!!\r\n", line.ReadRecord());
                 Assert.Equal("&&\r\n010813.0\r\n!!\r\n", line.ReadRecord());
