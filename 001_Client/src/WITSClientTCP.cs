@@ -239,8 +239,9 @@ namespace Client
                 // Only one receive is outstanding at a time. Each pass waits for ReceiveCallback
                 // to finish a chunk, then resets receiveDone so the next wait blocks again.
                 // Cancellation is checked only between receives, so it is seen after the pending
-                // receive completes.
-                while (client != null)
+                // receive completes. It is checked before client, so a StopAsync that is waiting
+                // is released also when the connection has ended.
+                while (true)
                 {
                     if (this.token.IsCancellationRequested)
                     {
@@ -276,8 +277,9 @@ namespace Client
             }
         }
         /// <summary>
-        /// Stops the timers and requests cancellation, then waits for the receive loop or Receive
-        /// to acknowledge through cancellationDone. Only after that is the socket closed.
+        /// Stops the timers and requests cancellation, then, while a socket exists, waits for the
+        /// receive loop, Receive or a failed connect to acknowledge through cancellationDone. Only
+        /// after that is the socket closed. After Start has failed or ended it does not wait.
         /// </summary>
         public void StopAsync()
         {
@@ -285,7 +287,8 @@ namespace Client
 
             this.cancellationToken.Cancel();
             OnReportStatus("Stopping...");
-            cancellationDone.WaitOne();
+            if (client != null)
+                cancellationDone.WaitOne();
             cancellationDone.Reset();
             Stop();
         }
@@ -365,6 +368,9 @@ namespace Client
                 ((Socket)ar.AsyncState).Close();
                 client = null;
                 connectDone.Set();
+                // Releases a StopAsync that is already waiting.
+                if (token.IsCancellationRequested)
+                    cancellationDone.Set();
             }
         }
         /// <summary>
@@ -393,8 +399,9 @@ namespace Client
             }
         }
         /// <summary>
-        /// receiveDone is set only after a non-empty chunk has been handed to the parser. Records
-        /// can span several 256-byte chunks.
+        /// receiveDone is set once a non-empty chunk has been handed to the parser, or once the
+        /// client has stopped because the server closed the connection or receiving failed.
+        /// Records can span several 256-byte chunks.
         /// </summary>
         private void ReceiveCallback(IAsyncResult ar)
         {
@@ -441,11 +448,18 @@ namespace Client
                         OnReportStatus(ex.ToString());
                     }
                 }
+                else
+                {
+                    // The server closed the connection.
+                    Stop();
+                    receiveDone.Set();
+                }
             }
             catch (Exception)
             {
                 OnReportStatus("Failed to receive WITS from TCP.");
                 Stop();
+                receiveDone.Set();
             }
         }
         /// <summary>

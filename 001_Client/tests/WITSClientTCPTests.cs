@@ -60,6 +60,37 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void Start_returns_when_the_server_closes_the_connection()
+        {
+            using (var server = new TestServer())
+            {
+                server.Start((c, port) => c.Start("127.0.0.1", port));
+                server.Send("&&\r\n0116 50.0\r\n!!\r\n");
+                Assert.Equal("0116 50.0", TestServer.Next(server.Parsed).NewItem.Items[0]);
+                server.Dispose();
+
+                Assert.True(server.Started.Wait(TestServer.Timeout), "Start did not return");
+                Assert.True(server.Started.Result);
+                Assert.True(Task.Run(() => server.Client.StopAsync()).Wait(TestServer.Timeout), "StopAsync did not return");
+            }
+        }
+
+        [Fact]
+        public void StopAsync_returns_when_the_server_closes_the_connection_while_it_waits()
+        {
+            using (var server = new TestServer())
+            {
+                server.Start((c, port) => c.Start("127.0.0.1", port));
+                Task stopping = Task.Run(() => server.Client.StopAsync());
+                server.WaitForStatus("Stopping...");
+                server.Dispose();
+
+                Assert.True(stopping.Wait(TestServer.Timeout), "StopAsync did not return");
+                Assert.True(server.Started.Wait(TestServer.Timeout), "Start did not return");
+            }
+        }
+
+        [Fact]
         public void Sends_framed_polling_packets()
         {
             using (var server = new TestServer())
@@ -86,6 +117,7 @@ namespace Client.Tests
 
             Assert.True(started.Wait(TestServer.Timeout), "Start did not return");
             Assert.False(started.Result);
+            Assert.True(Task.Run(() => client.StopAsync()).Wait(TestServer.Timeout), "StopAsync did not return");
             var reported = new List<string>();
             while (!reported.Contains("Failed to connect via TCP: ConnectionRefused") || !reported.Contains("Failed to connect via TCP."))
                 reported.Add(TestServer.Next(statuses));
