@@ -6,7 +6,8 @@ namespace WITSClientExample
 {
     /// <summary>
     /// Receives WITS from a server (tcp HOST PORT) or a serial port (serial PORTNAME), prints what
-    /// the client reports, and stops at the end of standard input (Ctrl-D).
+    /// the client reports, and stops at the end of standard input (Ctrl-D) or when the server
+    /// closes the connection.
     /// Options: --poll sends polling packets; --forward PORTNAME forwards each record to a serial
     /// port, or the merged record at a fixed interval with --fixed.
     /// </summary>
