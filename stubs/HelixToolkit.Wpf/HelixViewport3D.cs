@@ -89,7 +89,7 @@ namespace HelixToolkit.Wpf
         private static void AddArrow(Model3DGroup group, Vector3D axis, Color color)
         {
             var builder = new MeshBuilder();
-            builder.AddTube(new[] { new Point3D(0, 0, 0), new Point3D(axis.X, axis.Y, axis.Z) }, axis.Length / 30, 10, false, true, true);
+            builder.AddTube(new[] { new Point3D(0, 0, 0), axis.ToPoint3D() }, axis.Length / 30, 10, false, true, true);
             group.Children.Add(new GeometryModel3D(builder.ToMesh(), MaterialHelper.CreateMaterial(new SolidColorBrush(color))));
         }
     }
