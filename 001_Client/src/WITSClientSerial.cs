@@ -73,11 +73,11 @@ namespace Client
                 // into OnRecordParsed.
                 parser = new WITS_Parser(OnRecordParsed);
 
-                // Starting again on the same instance closes the previous receiving port first.
-                if ((mySerialPort != null) && (mySerialPort.IsOpen))
+                // Starting again on the same instance stops the previous start first: its timers
+                // and both ports are closed.
+                if (mySerialPort != null)
                 {
-                    mySerialPort.Close();
-                    mySerialPort = null;
+                    StopSerial();
                 }
                 mySerialPort = new SerialPort(port);
                 mySerialPort.BaudRate = baudRate;
@@ -306,7 +306,8 @@ namespace Client
                             // BeginInvoke runs subscribers on a thread pool thread, so this
                             // callback does not wait for them. Their order relative to other
                             // events is not fixed.
-                            WITSRecordSentHandler.BeginInvoke(this, recordSentEventArgs, null, null);
+                            foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
+                                handler.BeginInvoke(this, recordSentEventArgs, null, null);
                         }
                     }
                 }
@@ -335,7 +336,8 @@ namespace Client
 
                     if (WITSReceivedHandler != null)
                     {
-                        WITSReceivedHandler.BeginInvoke(this, args, null, null);
+                        foreach (EventHandler<WITSReceivedEventArgs> handler in WITSReceivedHandler.GetInvocationList())
+                            handler.BeginInvoke(this, args, null, null);
                     }
 
                     if (parser != null)
@@ -366,7 +368,8 @@ namespace Client
             args.Message = message;
             if (StatusReportedHandler != null)
             {
-                StatusReportedHandler.BeginInvoke(this, args, null, null);
+                foreach (EventHandler<WITSClientStatusEventArgs> handler in StatusReportedHandler.GetInvocationList())
+                    handler.BeginInvoke(this, args, null, null);
             }
         }
         /// <summary>
@@ -397,7 +400,8 @@ namespace Client
                     args.NewItem = record;
                     args.CurrentRecord = cloneRecord;
 
-                    this.WITSRecordParsed.BeginInvoke(this, args, null, null);
+                    foreach (EventHandler<WITSRecordParsedEventArgs> handler in this.WITSRecordParsed.GetInvocationList())
+                        handler.BeginInvoke(this, args, null, null);
                 }
             }
             try
@@ -415,7 +419,8 @@ namespace Client
                     recordSentEventArgs.NewItem = cloneRecord;
                     if (WITSRecordSentHandler != null)
                     {
-                        WITSRecordSentHandler.BeginInvoke(this, recordSentEventArgs, null, null);
+                        foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
+                            handler.BeginInvoke(this, recordSentEventArgs, null, null);
                     }
                 }
             }

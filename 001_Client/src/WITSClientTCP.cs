@@ -105,9 +105,8 @@ namespace Client
                 // Parse IP address
                 IPAddress ipAddress = null;
                 IPAddress tmpIpAddress;
-                // A literal IP address is used as given. A host name must resolve to at least two
-                // addresses, and the second one is used; fewer throws IndexOutOfRangeException,
-                // which the catch below reports.
+                // A literal IP address is used as given. For a host name the second address is
+                // used, or the first when it resolves to only one.
                 if (IPAddress.TryParse(server, out tmpIpAddress))
                 {
                     ipAddress = tmpIpAddress;
@@ -116,9 +115,10 @@ namespace Client
                 else
                 {
                     IPHostEntry ipHostInfo = Dns.GetHostEntry(server);
+                    int index = Math.Min(1, ipHostInfo.AddressList.Length - 1);
                     OnReportStatus("Address[0]: " + ipHostInfo.AddressList[0].ToString());
-                    OnReportStatus("*Address[1]: " + ipHostInfo.AddressList[1].ToString());
-                    ipAddress = ipHostInfo.AddressList[1];
+                    OnReportStatus("*Address[" + index + "]: " + ipHostInfo.AddressList[index].ToString());
+                    ipAddress = ipHostInfo.AddressList[index];
                 }
                 if (ipAddress == null)
                 {
@@ -293,8 +293,7 @@ namespace Client
             Stop();
         }
         /// <summary>
-        /// The forwarding port is closed only when the forward timer was enabled. References to
-        /// both timers and the port are always dropped.
+        /// Closes the timers and the forwarding port, and drops the references to them.
         /// </summary>
         private void StopTimers()
         {
@@ -306,10 +305,10 @@ namespace Client
             if ((forwardTimer != null) && (forwardTimer.Enabled))
             {
                 forwardTimer.Close();
-                if ((forwardSerialPort != null) && (forwardSerialPort.IsOpen))
-                {
-                    forwardSerialPort.Close();
-                }
+            }
+            if ((forwardSerialPort != null) && (forwardSerialPort.IsOpen))
+            {
+                forwardSerialPort.Close();
             }
             forwardTimer = null;
             forwardSerialPort = null;
@@ -337,6 +336,8 @@ namespace Client
             catch
             {
                 OnReportStatus("Failed to stop client.");
+                client.Close();
+                client = null;
             }
 
             return true;
@@ -432,7 +433,8 @@ namespace Client
 
                             if (WITSReceivedHandler != null)
                             {
-                                WITSReceivedHandler.BeginInvoke(this, args, null, null);
+                                foreach (EventHandler<WITSReceivedEventArgs> handler in WITSReceivedHandler.GetInvocationList())
+                                    handler.BeginInvoke(this, args, null, null);
                             }
 
                             if (parser != null)
@@ -513,7 +515,8 @@ namespace Client
             args.Message = message;
             if (StatusReportedHandler != null)
             {
-                StatusReportedHandler.BeginInvoke(this, args, null, null);
+                foreach (EventHandler<WITSClientStatusEventArgs> handler in StatusReportedHandler.GetInvocationList())
+                    handler.BeginInvoke(this, args, null, null);
             }
         }
         /// <summary>
@@ -543,7 +546,8 @@ namespace Client
                     args.NewItem = record;
                     args.CurrentRecord = recordClone;
 
-                    this.WITSRecordParsed.BeginInvoke(this, args, null, null);
+                    foreach (EventHandler<WITSRecordParsedEventArgs> handler in this.WITSRecordParsed.GetInvocationList())
+                        handler.BeginInvoke(this, args, null, null);
                 }
             }
             try
@@ -558,7 +562,8 @@ namespace Client
                     recordSentEventArgs.NewItem = record;
                     if (WITSRecordSentHandler != null)
                     {
-                        WITSRecordSentHandler.BeginInvoke(this, recordSentEventArgs, null, null);
+                        foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
+                            handler.BeginInvoke(this, recordSentEventArgs, null, null);
                     }
                 }
             }
@@ -601,7 +606,8 @@ namespace Client
                         recordSentEventArgs.NewItem = cloneRecord;
                         if (WITSRecordSentHandler != null)
                         {
-                            WITSRecordSentHandler.BeginInvoke(this, recordSentEventArgs, null, null);
+                            foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
+                                handler.BeginInvoke(this, recordSentEventArgs, null, null);
                         }
                     }
                 }

@@ -15,7 +15,8 @@ namespace Client
         WITS_Record currentRecord;
 
         /// <summary>
-        /// Outside a record only '&amp;' characters are kept, so two in a row can be detected.
+        /// Outside a record only '&amp;' characters are kept, and other text clears them, so two in
+        /// a row can be detected.
         /// </summary>
         List<char> buffer = new List<char>();
 
@@ -70,6 +71,8 @@ namespace Client
             }
             else if (currentRecord != null)
                 buffer.Add(c);
+            else
+                buffer.Clear();
         }
 
         void Report()

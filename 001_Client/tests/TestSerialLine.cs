@@ -1,5 +1,9 @@
 using System;
+using System.IO;
 using System.IO.Ports;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using Xunit;
 
 namespace Client.Tests
@@ -33,6 +37,23 @@ namespace Client.Tests
         {
             return farEnd.ReadTo("!!\r\n") + "!!\r\n";
         }
+
+        /// <summary>Whether this process holds the near end open, read from /proc/self/fd.</summary>
+        public static bool NearEndIsOpen()
+        {
+            string device = Target(NearEnd);
+            return Directory.GetFiles("/proc/self/fd").Any(fd => Target(fd) == device);
+        }
+
+        static string Target(string link)
+        {
+            var buffer = new byte[256];
+            int length = readlink(link, buffer, buffer.Length);
+            return length < 0 ? null : Encoding.ASCII.GetString(buffer, 0, length);
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buffer, int size);
 
         public void Dispose()
         {

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace Client.Tests
@@ -14,14 +15,23 @@ namespace Client.Tests
                 var client = new WITSClientSerial();
                 var changed = new List<string>();
                 client.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                var statuses = new BlockingCollection<string>();
+                client.StatusReportedHandler += (s, e) => statuses.Add(e.Message);
 
                 Assert.True(client.StartSerial(TestSerialLine.NearEnd, 9600, true, 100, "0111-42"));
                 Assert.True(client.IsOpen);
                 Assert.Contains("IsOpen", changed);
                 Assert.Equal("&&\r\n0111-42\r\n!!\r\n", line.ReadRecord());
 
+                // Starting again replaces the first start's timer, so nothing polls after the stop.
+                Assert.True(client.StartSerial(TestSerialLine.NearEnd, 9600, true, 100, "0111-42"));
+                Assert.Equal("&&\r\n0111-42\r\n!!\r\n", line.ReadRecord());
                 Assert.True(client.StopSerial());
                 Assert.False(client.IsOpen);
+                Thread.Sleep(300);
+                string status;
+                while (statuses.TryTake(out status)) { }
+                Assert.False(statuses.TryTake(out status, 500), "still reporting: " + status);
             }
         }
 
@@ -31,6 +41,8 @@ namespace Client.Tests
             var client = new WITSClientSerial();
             var statuses = new BlockingCollection<string>();
             client.StatusReportedHandler += (s, e) => statuses.Add(e.Message);
+            var alsoReported = new BlockingCollection<string>();
+            client.StatusReportedHandler += (s, e) => alsoReported.Add(e.Message);
 
             Assert.False(client.StopSerial());
             Assert.False(client.StartSerial("/nonexistent/ttyWITS"));
@@ -39,6 +51,7 @@ namespace Client.Tests
             var reported = new[] { TestServer.Next(statuses), TestServer.Next(statuses) };
             Assert.Contains("Opening Serial Port [/nonexistent/ttyWITS]...", reported);
             Assert.DoesNotContain(reported, m => string.IsNullOrEmpty(m));
+            Assert.Contains(TestServer.Next(alsoReported), reported);
         }
     }
 }

@@ -91,6 +91,25 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void Connects_to_a_host_name_with_one_address_and_raises_events_to_every_handler()
+        {
+            using (var server = new TestServer())
+            {
+                var statuses = new BlockingCollection<string>();
+                var parsed = new BlockingCollection<WITSRecordParsedEventArgs>();
+                server.Client.StatusReportedHandler += (s, e) => statuses.Add(e.Message);
+                server.Client.WITSRecordParsed += (s, e) => parsed.Add(e);
+                // localhost resolves to 127.0.0.1 alone.
+                server.Start((c, port) => c.Start("localhost", port));
+                server.Send("&&\r\n0116 50.0\r\n!!\r\n");
+                Assert.Equal("0116 50.0", TestServer.Next(server.Parsed).NewItem.Items[0]);
+                Assert.Equal("0116 50.0", TestServer.Next(parsed).NewItem.Items[0]);
+                while (TestServer.Next(statuses) != "Starting to receive WITS...") { }
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
         public void Sends_framed_polling_packets()
         {
             using (var server = new TestServer())
@@ -137,7 +156,9 @@ namespace Client.Tests
                 Assert.Equal("&&\r\n010813.0\r\n!!\r\n", line.ReadRecord());
                 var sent = TestServer.Next(server.Sent);
                 Assert.Equal(TestSerialLine.NearEnd, sent.Port);
+                Assert.True(TestSerialLine.NearEndIsOpen());
                 server.Stop();
+                Assert.False(TestSerialLine.NearEndIsOpen());
             }
         }
 
