@@ -244,11 +244,10 @@ namespace WpfVisualLib
 			double startResult = Start;
 			double stopResult = Stop;
 
-			if (startResult == stopResult)
+			if (startResult == stopResult || TickCount < 2)
 				yield break;
 
-			// With Start 0, Stop 1 and 6 ticks, the step is 0.2. A TickCount of 1 divides by zero
-			// and gives a NaN proportion.
+			// With Start 0, Stop 1 and 6 ticks, the step is 0.2.
 			double tickStep = (stopResult - startResult) / ((double)TickCount - 1);
 
 			for (int i = 0; i < TickCount; i++)

@@ -485,9 +485,10 @@ namespace WpfVisualLib
                 for (int i = 0; i < rowCount; i++)
                     for (int j = 0; j < columnCount; j++)
                     {
-                        // NaN cells keep 0 and take the colour at the low end of the brush.
+                        // NaN cells keep 0 and take the colour at the low end of the brush, and so
+                        // does every cell when all values are equal.
                         double value = 0;
-                        if (!Double.IsNaN(Isopach[i, j]))
+                        if (!Double.IsNaN(Isopach[i, j]) && maxVal > minVal)
                         {
                             // Maps the value into 0..1 over the shared range. For example, with a
                             // range of 10..30 a value of 25 gives 0.75.
@@ -569,7 +570,7 @@ namespace WpfVisualLib
             {
                 if (t.IsLong)
                 {
-                    double x = _center.X + XAxis.ToPixels(t.Value);
+                    double x = XAxis.ToPixels(t.Value);
                     List<Point3D> linePoints = new List<Point3D>();
                     // Y ticks are walked in reverse so the floor leg ends at the first tick, next
                     // to the wall leg at _center.Y. This keeps the tube from jumping back across
@@ -596,7 +597,7 @@ namespace WpfVisualLib
             {
                 if (t.IsLong)
                 {
-                    double y = _center.Y + YAxis.ToPixels(t.Value);
+                    double y = YAxis.ToPixels(t.Value);
                     List<Point3D> linePoints = new List<Point3D>();
                     foreach (AxisTick u in xmajor.Reverse())
                     {
@@ -618,7 +619,7 @@ namespace WpfVisualLib
             {
                 if (t.IsLong)
                 {
-                    double z = _center.Z + ZAxis.ToPixels(t.Value);
+                    double z = ZAxis.ToPixels(t.Value);
                     List<Point3D> linePoints = new List<Point3D>();
                     foreach (AxisTick u in xmajor.Reverse())
                     {
@@ -770,7 +771,7 @@ namespace WpfVisualLib
                             dataPoints.Add(new Point3D(XAxis.ToPixels(v.X), YAxis.ToPixels(v.Y), ZAxis.ToPixels(v.Z)));
                             // This uses the same 0..1 mapping as the isopach, so each point picks
                             // its colour from DataBrush the same way.
-                            dataScales.Add((value - minColorValue) / (maxColorValue - minColorValue));
+                            dataScales.Add(maxColorValue > minColorValue ? (value - minColorValue) / (maxColorValue - minColorValue) : 0);
                             // This is a per-point diameter just larger than the well tube, so the
                             // band wraps around it.
                             windowData.Add(WellRadius + 1);

@@ -102,12 +102,16 @@ namespace WpfVisualLib
             {
                 isSelected = value;
                 OnPropertyChanged("IsSelected");
-                // Every set reports to the root, so deselecting any node clears the root's
-                // SelectedTreeNode even when another node is selected.
+                // A select reports to the root. A deselect clears the root's SelectedTreeNode only
+                // while it holds this node, since the old node may be deselected after the new one
+                // is selected.
                 if (isSelected) { UpdateSelectedNode(this); }
-                else { UpdateSelectedNode(null
-
-                     ); }
+                else
+                {
+                    var root = parent;
+                    while (root != null && !(root is TreeViewRootViewModel)) root = root.parent;
+                    if (root == null || ((TreeViewRootViewModel)root).SelectedTreeNode == this) UpdateSelectedNode(null);
+                }
             }
         }
         public bool IsEnabled
