@@ -125,7 +125,7 @@ namespace Client
                         }
                         catch (Exception ex)
                         {
-                            OnReportStatus(ex.Message.ToString());
+                            OnReportStatus(ex.Message);
                             if ((forwardSerialPort != null) && (forwardSerialPort.IsOpen))
                             {
                                 forwardSerialPort.Close();
@@ -161,7 +161,7 @@ namespace Client
             {
                 // This undoes any partial setup, so a failed start leaves no running timer or open
                 // port behind.
-                OnReportStatus(ex.Message.ToString());
+                OnReportStatus(ex.Message);
 
                 if ((requestTimer != null) && (requestTimer.Enabled))
                 {
@@ -242,7 +242,7 @@ namespace Client
             }
             catch (Exception ex)
             {
-                OnReportStatus(ex.Message.ToString());
+                OnReportStatus(ex.Message);
                 return false;
             }
         }
@@ -328,8 +328,7 @@ namespace Client
             {
                 lock (parserLock)
                 {
-                    SerialPort tmpPort = (SerialPort)sender;
-                    string indata = tmpPort.ReadExisting();
+                    string indata = ((SerialPort)sender).ReadExisting();
                     WITSReceivedEventArgs args = new WITSReceivedEventArgs();
                     args.Port = portStr;
                     args.Message = indata;

@@ -39,7 +39,7 @@ namespace Client
         private readonly object parserLock = new object();
         private readonly object recordLock = new object();
 
-        private CancellationTokenSource cancellationToken;
+        private CancellationTokenSource cancellationTokenSource;
         /// <summary>
         /// The token is taken once in the constructor. After StopAsync cancels it, it stays
         /// cancelled for the life of this instance.
@@ -51,8 +51,8 @@ namespace Client
         public string ForwardPort { get; set; }
         public WITSClientTCP()
         {
-            this.cancellationToken = new CancellationTokenSource();
-            this.token = this.cancellationToken.Token;
+            this.cancellationTokenSource = new CancellationTokenSource();
+            this.token = this.cancellationTokenSource.Token;
         }
         #region "Event Handlers"
         public event EventHandler<WITSClientStatusEventArgs> StatusReportedHandler;
@@ -74,7 +74,7 @@ namespace Client
                                 StopBits stopBits = StopBits.One, int dataBits = 8,
                                 Handshake handShake = Handshake.None)
         {
-            var t = Task.Run(() => this.Start(server, tcpPort, sendPollingPackets, pollingInterval,
+            Task.Run(() => this.Start(server, tcpPort, sendPollingPackets, pollingInterval,
                                 pollingMessage, forwardPort, forwardAtFixedInterval, forwardInterval,
                                 baudRate, parity, stopBits, dataBits, handShake), token);
         }
@@ -104,12 +104,10 @@ namespace Client
 
                 // Parse IP address
                 IPAddress ipAddress = null;
-                IPAddress tmpIpAddress;
                 // A literal IP address is used as given. For a host name the second address is
                 // used, or the first when it resolves to only one.
-                if (IPAddress.TryParse(server, out tmpIpAddress))
+                if (IPAddress.TryParse(server, out ipAddress))
                 {
-                    ipAddress = tmpIpAddress;
                     OnReportStatus("*Address[0]: " + ipAddress.ToString());
                 }
                 else
@@ -189,7 +187,7 @@ namespace Client
                     }
                     catch (Exception ex)
                     {
-                        OnReportStatus(ex.Message.ToString());
+                        OnReportStatus(ex.Message);
                         if ((forwardSerialPort != null) && (forwardSerialPort.IsOpen))
                         {
                             forwardSerialPort.Close();
@@ -285,7 +283,7 @@ namespace Client
         {
             StopTimers();
 
-            this.cancellationToken.Cancel();
+            this.cancellationTokenSource.Cancel();
             OnReportStatus("Stopping...");
             if (client != null)
                 cancellationDone.WaitOne();
@@ -375,7 +373,7 @@ namespace Client
             }
         }
         /// <summary>
-        /// Starts one receive of up to 256 bytes, so StateObject.buffer must hold at least 256. If
+        /// Starts one receive of up to StateObject.BufferSize bytes. If
         /// cancellation is pending, it signals cancellationDone instead of receiving.
         /// </summary>
         private void Receive(Socket client)
@@ -390,7 +388,7 @@ namespace Client
 
                 StateObject state = new StateObject();
                 state.workSocket = client;
-                client.BeginReceive(state.buffer, 0, 256, 0,
+                client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
                     new AsyncCallback(ReceiveCallback), state);
             }
             catch
@@ -402,7 +400,7 @@ namespace Client
         /// <summary>
         /// receiveDone is set once a non-empty chunk has been handed to the parser, or once the
         /// client has stopped because the server closed the connection or receiving failed.
-        /// Records can span several 256-byte chunks.
+        /// Records can span several chunks.
         /// </summary>
         private void ReceiveCallback(IAsyncResult ar)
         {
