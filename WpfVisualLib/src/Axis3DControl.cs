@@ -145,7 +145,7 @@ namespace WpfVisualLib
             if (start == stop || TickCount < 2)
                 yield break;
 
-            double tickStep = (stop - start) / ((double)TickCount - 1);
+            double tickStep = (stop - start) / (TickCount - 1);
 
             for (int i = 0; i < TickCount; i++)
             {

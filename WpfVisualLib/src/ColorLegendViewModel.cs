@@ -248,13 +248,13 @@ namespace WpfVisualLib
 				yield break;
 
 			// With Start 0, Stop 1 and 6 ticks, the step is 0.2.
-			double tickStep = (stopResult - startResult) / ((double)TickCount - 1);
+			double tickStep = (stopResult - startResult) / (TickCount - 1);
 
 			for (int i = 0; i < TickCount; i++)
 			{
 				// Proportion runs 0, 0.2 and so on up to 1. Tick i is at Start plus i times the
 				// step, so the last tick lands on Stop.
-				yield return new ColorLegendTick(startResult + tickStep * i, (double)i / (double)(TickCount - 1));
+				yield return new ColorLegendTick(startResult + tickStep * i, (double)i / (TickCount - 1));
 			}
 
 		}

@@ -45,7 +45,7 @@ namespace WpfVisualLib
                     var query = from item in nodelist
                                 where !string.IsNullOrEmpty(item.TypeKey)
                                 group item by item.TypeKey;
-                    List<TreeViewCategoryViewModel> innernode = new List<TreeViewCategoryViewModel>();
+                    List<TreeViewCategoryViewModel> categoryNodes = new List<TreeViewCategoryViewModel>();
                     foreach (var group in query)
                     {
                         TreeViewCategoryViewModel newGroupNode = new TreeViewCategoryViewModel(group.Key, group.Key);
@@ -53,7 +53,7 @@ namespace WpfVisualLib
                         {
                             newGroupNode.AppendChild(node);
                         }
-                        innernode.Add(newGroupNode);
+                        categoryNodes.Add(newGroupNode);
                     }
 
                     List<TreeViewItemViewModel> othernodelist = nodelist.Where(item => string.IsNullOrEmpty(item.TypeKey)).ToList();
@@ -67,54 +67,54 @@ namespace WpfVisualLib
                         {
                             newGroupNode.AppendChild(item);
                         }
-                        innernode.Add(newGroupNode);
+                        categoryNodes.Add(newGroupNode);
                     }
 
-                    if (innernode.Count > 0)
+                    if (categoryNodes.Count > 0)
                     {
-                        var orderedItem = innernode.OrderBy(newitem => newitem.Name);
-                        foreach (var newItems in orderedItem)
+                        var orderedItem = categoryNodes.OrderBy(newitem => newitem.Name);
+                        foreach (var newItem in orderedItem)
                         {
                             // Calls the base method because this class's own AppendChild would try
                             // to put the category into a category while Grouped is true.
-                            base.AppendChild(newItems);
+                            base.AppendChild(newItem);
                         }
                     }
                 }
             }
             else
             {
-                List<TreeViewItemViewModel> retrivenodelist = new List<TreeViewItemViewModel>();
-                List<TreeViewCategoryViewModel> Categorylist = new List<TreeViewCategoryViewModel>();
+                List<TreeViewItemViewModel> retrievedNodeList = new List<TreeViewItemViewModel>();
+                List<TreeViewCategoryViewModel> categoryList = new List<TreeViewCategoryViewModel>();
                 foreach (var item in this.Children)
                 {
                     if (item is TreeViewCategoryViewModel categoryModel)
                     {
-                        Categorylist.Add(categoryModel);
+                        categoryList.Add(categoryModel);
                     }
 
                     // Nodes that sit beside categories are kept; a child that is neither a node
                     // nor a category is dropped when the list is rebuilt.
                     if (item is TreeViewNodeViewModel node)
                     {
-                        retrivenodelist.Add(node);
+                        retrievedNodeList.Add(node);
                     }
                 }
                 // Without any category the children stay as they are and are not sorted.
-                if (Categorylist.Count > 0)
+                if (categoryList.Count > 0)
                 {
                     Children.Clear();
-                    foreach (var categoryitem in Categorylist)
+                    foreach (var categoryitem in categoryList)
                     {
                         foreach (var newitem in categoryitem.Children)
                         {
-                            retrivenodelist.Add(newitem);
+                            retrievedNodeList.Add(newitem);
                         }
                     }
-                    var orderedItem = retrivenodelist.OrderBy(newitem => newitem.Name);
-                    foreach (var newItems in orderedItem)
+                    var orderedItem = retrievedNodeList.OrderBy(newitem => newitem.Name);
+                    foreach (var newItem in orderedItem)
                     {
-                        base.AppendChild(newItems);
+                        base.AppendChild(newItem);
                     }
                 }
             }
