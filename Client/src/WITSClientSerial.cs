@@ -306,8 +306,7 @@ namespace Client
                             // BeginInvoke runs subscribers on a thread pool thread, so this
                             // callback does not wait for them. Their order relative to other
                             // events is not fixed.
-                            foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
-                                handler.BeginInvoke(this, recordSentEventArgs, null, null);
+                            WITSRecordSentHandler.BeginInvokeEach(this, recordSentEventArgs);
                         }
                     }
                 }
@@ -335,8 +334,7 @@ namespace Client
 
                     if (WITSReceivedHandler != null)
                     {
-                        foreach (EventHandler<WITSReceivedEventArgs> handler in WITSReceivedHandler.GetInvocationList())
-                            handler.BeginInvoke(this, args, null, null);
+                        WITSReceivedHandler.BeginInvokeEach(this, args);
                     }
 
                     if (parser != null)
@@ -367,8 +365,7 @@ namespace Client
             args.Message = message;
             if (StatusReportedHandler != null)
             {
-                foreach (EventHandler<WITSClientStatusEventArgs> handler in StatusReportedHandler.GetInvocationList())
-                    handler.BeginInvoke(this, args, null, null);
+                StatusReportedHandler.BeginInvokeEach(this, args);
             }
         }
         /// <summary>
@@ -399,8 +396,7 @@ namespace Client
                     args.NewItem = record;
                     args.CurrentRecord = cloneRecord;
 
-                    foreach (EventHandler<WITSRecordParsedEventArgs> handler in this.WITSRecordParsed.GetInvocationList())
-                        handler.BeginInvoke(this, args, null, null);
+                    this.WITSRecordParsed.BeginInvokeEach(this, args);
                 }
             }
             try
@@ -418,8 +414,7 @@ namespace Client
                     recordSentEventArgs.NewItem = cloneRecord;
                     if (WITSRecordSentHandler != null)
                     {
-                        foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
-                            handler.BeginInvoke(this, recordSentEventArgs, null, null);
+                        WITSRecordSentHandler.BeginInvokeEach(this, recordSentEventArgs);
                     }
                 }
             }

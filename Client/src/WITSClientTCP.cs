@@ -431,8 +431,7 @@ namespace Client
 
                             if (WITSReceivedHandler != null)
                             {
-                                foreach (EventHandler<WITSReceivedEventArgs> handler in WITSReceivedHandler.GetInvocationList())
-                                    handler.BeginInvoke(this, args, null, null);
+                                WITSReceivedHandler.BeginInvokeEach(this, args);
                             }
 
                             if (parser != null)
@@ -513,8 +512,7 @@ namespace Client
             args.Message = message;
             if (StatusReportedHandler != null)
             {
-                foreach (EventHandler<WITSClientStatusEventArgs> handler in StatusReportedHandler.GetInvocationList())
-                    handler.BeginInvoke(this, args, null, null);
+                StatusReportedHandler.BeginInvokeEach(this, args);
             }
         }
         /// <summary>
@@ -544,8 +542,7 @@ namespace Client
                     args.NewItem = record;
                     args.CurrentRecord = recordClone;
 
-                    foreach (EventHandler<WITSRecordParsedEventArgs> handler in this.WITSRecordParsed.GetInvocationList())
-                        handler.BeginInvoke(this, args, null, null);
+                    this.WITSRecordParsed.BeginInvokeEach(this, args);
                 }
             }
             try
@@ -560,8 +557,7 @@ namespace Client
                     recordSentEventArgs.NewItem = record;
                     if (WITSRecordSentHandler != null)
                     {
-                        foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
-                            handler.BeginInvoke(this, recordSentEventArgs, null, null);
+                        WITSRecordSentHandler.BeginInvokeEach(this, recordSentEventArgs);
                     }
                 }
             }
@@ -604,8 +600,7 @@ namespace Client
                         recordSentEventArgs.NewItem = cloneRecord;
                         if (WITSRecordSentHandler != null)
                         {
-                            foreach (EventHandler<WITSRecordSentEventArgs> handler in WITSRecordSentHandler.GetInvocationList())
-                                handler.BeginInvoke(this, recordSentEventArgs, null, null);
+                            WITSRecordSentHandler.BeginInvokeEach(this, recordSentEventArgs);
                         }
                     }
                 }
