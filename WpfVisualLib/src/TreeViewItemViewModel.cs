@@ -110,7 +110,7 @@ namespace WpfVisualLib
                 {
                     var root = parent;
                     while (root != null && !(root is TreeViewRootViewModel)) root = root.parent;
-                    if (root == null || ((TreeViewRootViewModel)root).SelectedTreeNode == this) UpdateSelectedNode(null);
+                    if (root is TreeViewRootViewModel rootNode && rootNode.SelectedTreeNode == this) rootNode.SelectedTreeNode = null;
                 }
             }
         }
